@@ -65,9 +65,9 @@ namespace Solvovio.Tests
             Assert.False(GameInstallLocator.TryGetSteamGameInstallPath(4242, out string none));
             Assert.Equal("", none);
 
-            string steamRoot = Folder("Steam", "steamapps"), library = Folder("Library", "steamapps");
-            steamRoot = Path.GetDirectoryName(steamRoot);
-            library = Path.GetDirectoryName(library);
+            string steamRoot = Path.Combine(dir, "Steam"), library = Path.Combine(dir, "Library");
+            Folder("Steam", "steamapps");
+            Folder("Library", "steamapps");
             SetKey(Registry.CurrentUser, @"SOFTWARE\Valve\Steam", ("SteamPath", steamRoot));
             File.WriteAllText(Path.Combine(steamRoot, "steamapps", "libraryfolders.vdf"),
                 "\"libraryfolders\"\n{\n\t\"1\"\n\t{\n\t\t\"path\"\t\t\"" + library + "\"\n\t}\n}\n");
