@@ -23,10 +23,10 @@ namespace Solvovio
         private ushort numberOfAkaoOffsets;
 
         private int akaoOffsetsStart;
-        private int entetyOffsetsStart;
+        private int entityOffsetsStart;
 
         private uint[] akaoOffsets;
-        private ushort[] entetyOffsets;
+        private ushort[] entityOffsets;
         private uint[] sectionOffsets;
         private uint secondSectionOffset;
 
@@ -42,7 +42,7 @@ namespace Solvovio
             this.filePath = path;
         }
 
-        public void RefreshVariables(bool loadEntety, bool loadAkao) {
+        public void RefreshVariables(bool loadEntity, bool loadAkao) {
             this.secondSectionOffset = OffsetManager.Swap_Bytes(this.FileToUpdate, 13, 4);
             this.firstSectionLength = OffsetManager.Swap_Bytes(this.FileToUpdate, Offset_1stSECTION_START - 1, 4);
             this.numberOfEntities = this.FileToUpdate[Offset_nEntities];
@@ -50,7 +50,7 @@ namespace Solvovio
             this.numberOfAkaoOffsets = (ushort)OffsetManager.Swap_Bytes(this.FileToUpdate, Offset_nAkaoOffsets + 1, 2);
 
             this.akaoOffsetsStart = numberOfEntities * 8 + Offset_zEntitiesStart;
-            this.entetyOffsetsStart = this.akaoOffsetsStart + this.numberOfAkaoOffsets * 4;
+            this.entityOffsetsStart = this.akaoOffsetsStart + this.numberOfAkaoOffsets * 4;
 
             this.sectionOffsets = new uint[9];
             for (int i = 0; i < this.sectionOffsets.Length; i++) {
@@ -64,10 +64,10 @@ namespace Solvovio
                 }
             }
 
-            if (loadEntety) {
-                this.entetyOffsets = new ushort[this.numberOfEntities * 32];
+            if (loadEntity) {
+                this.entityOffsets = new ushort[this.numberOfEntities * 32];
                 for (int i = 0; i < this.numberOfEntities * 32; i++) {
-                    this.entetyOffsets[i] = (ushort)OffsetManager.Swap_Bytes(this.FileToUpdate, (this.entetyOffsetsStart - 1) + 2 * (i + 1), 2);
+                    this.entityOffsets[i] = (ushort)OffsetManager.Swap_Bytes(this.FileToUpdate, (this.entityOffsetsStart - 1) + 2 * (i + 1), 2);
                 }
             }
         }
@@ -97,8 +97,8 @@ namespace Solvovio
                 this.sectionOffsets[i] += addition;
             }
             // These are ushort, so an offset near 65535 wraps on the addition.
-            for (int i = 0; i < this.entetyOffsets.Length; i++) {
-                this.entetyOffsets[i] += ADD;
+            for (int i = 0; i < this.entityOffsets.Length; i++) {
+                this.entityOffsets[i] += ADD;
             }
 
             this.End = new List<byte>();
@@ -125,13 +125,13 @@ namespace Solvovio
             foreach (uint value in this.akaoOffsets) {
                 this.UpdateTheList(value, 4);
             }
-            foreach (ushort value in this.entetyOffsets) {
+            foreach (ushort value in this.entityOffsets) {
                 this.UpdateTheList(value, 2);
             }
 
             // Each entity owns 32 ushort offsets, which is 64 bytes. Copying resumes after that
             // table and runs up to the old second section.
-            this.InsertIntoList((uint)this.entetyOffsetsStart + numberOfEntities * 64u, this.secondSectionOffset);
+            this.InsertIntoList((uint)this.entityOffsetsStart + numberOfEntities * 64u, this.secondSectionOffset);
 
             foreach (byte b in AKAOfile) {
                 this.UpdateList.Add(b);
