@@ -143,7 +143,7 @@ namespace Solvovio
         }
 
         private void UpdateTheList(uint value, ushort bytes) {
-            foreach (byte b in OffsetManager.Flap_Values(value, bytes)) {
+            foreach (byte b in OffsetManager.Flip_Values(value, bytes)) {
                 this.UpdateList.Add(b);
             }
         }

@@ -17,7 +17,7 @@ namespace Solvovio
         /// <summary>
         /// The count lowest bytes of value, least significant first, as Swap_Bytes reads them back.
         /// </summary>
-        public static byte[] Flap_Values(uint value, ushort count) {
+        public static byte[] Flip_Values(uint value, ushort count) {
             byte[] bytes = new byte[count];
             for (int i = 0; i < count; i++) {
                 bytes[i] = (byte)(value >> (8 * i));
